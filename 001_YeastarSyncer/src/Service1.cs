@@ -155,9 +155,6 @@ namespace Yeastar_Syncer
                     if (errorCode == 10004)
                     {
                         Console.WriteLine("Token abgelaufen. Neuen Token anfordern.");
-                        // GetToken(false) stores a refreshed token in this.accessToken only when
-                        // it fetches or refreshes. If it returns the cached token unchanged, the
-                        // retry reuses the same token.
                         string accessToken = await GetToken(false);
                         if (!string.IsNullOrEmpty(accessToken))
                         {
@@ -618,8 +615,7 @@ namespace Yeastar_Syncer
                 if (isTokenValid)
                 {
                     this.TokenCount++;
-                    // This path returns the token but does not assign this.accessToken. The API
-                    // methods keep using whatever value that field already holds.
+                    this.accessToken = _accessToken;
                     return _accessToken;
                 }
             }
