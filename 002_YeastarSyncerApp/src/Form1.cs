@@ -274,6 +274,7 @@ namespace YeastarSyncerApp
 
                 try
                 {
+                    _syncService.Write_INI("Syncer", "Running", "1");
 
                     // Aktualisiere die Zeitmessung (Dauer wird angezeigt)
                     this.Invoke(new MethodInvoker(() => { lblSyncDuration.Text = $"Dauer: {0:F2} Minuten"; }));
@@ -296,6 +297,7 @@ namespace YeastarSyncerApp
                 }
                 finally
                 {
+                    _syncService.Write_INI("Syncer", "Running", "0");
                     // Stoppa l'orologio una volta completato il lavoro
                     stopwatch.Stop();
 
@@ -376,6 +378,7 @@ namespace YeastarSyncerApp
 
                 try
                 {
+                    _syncService.Write_INI("Syncer", "Running", "1");
 
                     // Aktualisiere die Zeitmessung (Dauer wird angezeigt)
                     this.Invoke(new MethodInvoker(() => { lblSyncDuration.Text = $"Dauer: {0:F2} Minuten"; }));
@@ -393,6 +396,7 @@ namespace YeastarSyncerApp
                 }
                 finally
                 {
+                    _syncService.Write_INI("Syncer", "Running", "0");
                     // Stoppa l'orologio una volta completato il lavoro
                     stopwatch.Stop();
 
