@@ -1,24 +1,11 @@
 namespace Yeastar_Syncer
 {
-    using System.Collections.Generic;
-
     /// <summary>
-    /// Body of a company_contact/update request; id names the contact to change.
+    /// Body of a company_contact/update request: the members of a create request, and the id of
+    /// the contact to change.
     /// </summary>
-    public class UpdateContact
+    public class UpdateContact : CreateContact
     {
         public int id { get; set; }
-        public string first_name { get; set; }
-        public string last_name { get; set; }
-        public string company { get; set; }
-        public string email { get; set; }
-        public List<int> phonebook_id_list { get; set; }
-        public string remark { get; set; }
-        public string zip_code { get; set; }
-        public string street { get; set; }
-        public string city { get; set; }
-        public string state { get; set; }
-        public string country { get; set; }
-        public List<NumberList> number_list { get; set; }
     }
 }
