@@ -14,8 +14,8 @@ namespace YeastarApi
 
     public class YeastarApiStub
     {
-        public static int AccessTokenLifetime = 1800;
-        public static int RefreshTokenLifetime = 86400;
+        private const int AccessTokenLifetime = 1800;
+        private const int RefreshTokenLifetime = 86400;
 
         private static readonly Dictionary<string, string> NumberFields = new Dictionary<string, string>
         {

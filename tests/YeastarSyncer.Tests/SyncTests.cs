@@ -7,13 +7,19 @@ namespace YeastarSyncer.Tests
 {
     public class SyncTests
     {
-        private static void InsertContacts()
+        /// <summary>
+        /// Fills the table with four rows and runs one sync pass over them.
+        /// </summary>
+        private static Service1 SyncedService()
         {
             TestEnvironment.Sql(@"INSERT INTO NfonKontakte (id, Vorname, Nachname, Firma, Email, Strasse, PLZ, Ort, TelPrivat, TelGeschaeft, Mobil, FaxGeschaeft) VALUES
                 (1, 'Anna', 'Muster', 'Muster GmbH', 'anna@muster.de', 'Hauptstr. 1', '10115', 'Berlin', '', '+49 (30) 123456', '', ''),
                 (2, '', '', 'Firma Ohne Namen AG', 'kein-mail', '', '', '', '', '', '040 555666', ''),
                 (3, 'Carla', 'Kurz', 'Kurz KG', '', '', '', '', '12', '', '', ''),
                 (4, 'Dora', 'Fax', '', '', '', '', '', '', '', '', '0711 998877')");
+            var service = new Service1();
+            TestEnvironment.Await(service.SynchronizeContacts());
+            return service;
         }
 
         private static object StoredId(int row)
@@ -26,9 +32,7 @@ namespace YeastarSyncer.Tests
         {
             using (new TestEnvironment())
             {
-                InsertContacts();
-                var service = new Service1();
-                TestEnvironment.Await(service.SynchronizeContacts());
+                var service = SyncedService();
 
                 var contacts = service.Get_Contacts().Result;
                 Assert.Equal(new[] { "Anna Muster", "Dora Fax", "Firma Ohne Namen AG" }, contacts.Select(c => c.Contact_name));
@@ -56,9 +60,7 @@ namespace YeastarSyncer.Tests
         {
             using (new TestEnvironment())
             {
-                InsertContacts();
-                var service = new Service1();
-                TestEnvironment.Await(service.SynchronizeContacts());
+                var service = SyncedService();
                 Assert.Equal(3, service.Get_Contacts().Result.Count);
 
                 TestEnvironment.Await(service.ResetContacts());
@@ -73,9 +75,7 @@ namespace YeastarSyncer.Tests
         {
             using (new TestEnvironment())
             {
-                InsertContacts();
-                var service = new Service1();
-                TestEnvironment.Await(service.SynchronizeContacts());
+                var service = SyncedService();
 
                 Assert.Equal(new[] { "Anna Muster" }, service.SearchContact("muster").Result.Select(c => c.Contact_name));
                 Assert.Equal(new[] { "Dora Fax" }, service.SearchContact("0711998877").Result.Select(c => c.Contact_name));
