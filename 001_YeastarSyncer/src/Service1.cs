@@ -203,9 +203,9 @@ namespace Yeastar_Syncer
 
         /// <summary>
         /// Creates the contact remotely, then writes the returned ID into the sync column of the
-        /// row whose ID field equals Counter. Returns true once the remote create succeeds, even if
-        /// the database write-back fails. Only the error log records a failed write-back, so the
-        /// next run will create the same contact again.
+        /// row whose ID field equals Counter. Returns true once the remote create succeeds, and false
+        /// again if the database write-back fails. The error log records a failed write-back, and
+        /// the next run will create the same contact again.
         /// </summary>
         public async Task<Boolean> CreateAndSaveNewContact(string firstName, string lastName, string company, string email, string zipCode, string street, string city,
                                             string privatePhone, string mobile1, string mobile2, string businessPhone, string privateFax, string businessFax, string Counter)
@@ -280,6 +280,7 @@ namespace Yeastar_Syncer
                 }
                 catch (System.Exception ex)
                 {
+                    Respone = false;
                     Console.WriteLine("Fehler bei der Aktualisierung des Kontakts: " + ex.Message);
                     Write_ErrorLogFile("Fehler bei der Aktualisierung des Kontakts: " + ex.Message);
                 }
@@ -482,10 +483,8 @@ namespace Yeastar_Syncer
                         _accessToken = json["access_token"].ToString();
 
                         int expiresIn = Convert.ToInt32(json["access_token_expire_time"]);
-                        // The expiry is stored as local time in the file, but GetToken parses it
-                        // with AssumeUniversal. The effective lifetime therefore shifts by the
-                        // machine's UTC offset. For example, at UTC+1 a token stored as expiring
-                        // at 12:00 local is read back as 12:00 UTC, one hour later than actual.
+                        // The expiry is stored as local time in the file, and GetToken reads it
+                        // back as local time.
                         _accessTokenExpiry = DateTime.UtcNow.AddSeconds(expiresIn).ToLocalTime();
                         data["API"]["accessTokenExpiry"] = _accessTokenExpiry.ToString("yyyy-MM-ddTHH:mm:ss");
                         data["API"]["accessToken"] = _accessToken;
@@ -597,12 +596,12 @@ namespace Yeastar_Syncer
 
             // If parsing fails, the previous in-memory expiry stays. On first use that is
             // DateTime.MinValue, which makes the token count as expired.
-            if (DateTime.TryParseExact(refreshTokenExpiryString, "yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var refreshTokenExpiry))
+            if (DateTime.TryParseExact(refreshTokenExpiryString, "yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeLocal, out var refreshTokenExpiry))
             {
                 _refreshTokenExpiry = refreshTokenExpiry;
             }
 
-            if (DateTime.TryParseExact(accessTokenExpiryString, "yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var accessTokenExpiry))
+            if (DateTime.TryParseExact(accessTokenExpiryString, "yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeLocal, out var accessTokenExpiry))
             {
                 _accessTokenExpiry = accessTokenExpiry;
             }
@@ -703,14 +702,14 @@ namespace Yeastar_Syncer
         }
 
         /// <summary>
-        /// Unpaged list request, so only the server's default page is returned. ResetContacts
-        /// deletes only those contacts.
+        /// The server answers one page at a time: while a page holds fewer than total_number
+        /// contacts, the next page is requested and added, until one comes back empty.
         /// </summary>
-        public async Task<List<Contact>> Get_CompanyContactsList()
+        public async Task<List<Contact>> Get_CompanyContactsList(int page = 1)
         {
             try
             {
-                var url = $"{apiBaseUrl}/openapi/v1.0/company_contact/list?access_token={this.accessToken}";
+                var url = $"{apiBaseUrl}/openapi/v1.0/company_contact/list?access_token={this.accessToken}&page={page}";
 
                 var response = await _client.GetAsync(url);
                 response.EnsureSuccessStatusCode();
@@ -727,7 +726,7 @@ namespace Yeastar_Syncer
                         string accessToken = await GetToken(false);
                         if (!string.IsNullOrEmpty(accessToken))
                         {
-                            return await Get_CompanyContactsList(); // Erneut versuchen, die Kontaktliste abzurufen
+                            return await Get_CompanyContactsList(page); // Erneut versuchen, die Kontaktliste abzurufen
                         }
                         else
                         {
@@ -740,6 +739,10 @@ namespace Yeastar_Syncer
                 if (json.ContainsKey("data"))
                 {
                     var contactList = json["data"].ToObject<List<Contact>>();
+                    if (contactList.Count > 0 && contactList.Count < ((int?)json["total_number"] ?? 0))
+                    {
+                        contactList.AddRange(await Get_CompanyContactsList(page + 1));
+                    }
                     return contactList;
                 }
                 else
@@ -954,7 +957,7 @@ namespace Yeastar_Syncer
 
         /// <summary>
         /// The loop runs on a pool thread so OnStart returns promptly to the service control
-        /// manager. Its task is not awaited, so exceptions inside it go unobserved.
+        /// manager. Its task is not awaited, so the loop catches the failures of each cycle itself.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -973,41 +976,50 @@ namespace Yeastar_Syncer
                     break;
                 }
 
-                // Prüfen, ob Syncer bereits läuft.
-                if (Get_INI("Syncer", "Running", "0") == "1")
+                // A failure in one cycle, such as a briefly locked config file, goes to the error
+                // log and the loop goes on after the delay.
+                try
                 {
-                    await Task.Delay(60000);
-                    continue;
-                }
-
-                // The config is reloaded each cycle, so edits to mappings, credentials or the
-                // delay take effect without a restart.
-                LoadConfiguration(); // Konfiguration neu laden
-
-                if (IsDatabaseConfigured() && TestDatabaseConnection())
-                {
-                    if (IsAPIConfigured())
+                    // Prüfen, ob Syncer bereits läuft.
+                    if (Get_INI("Syncer", "Running", "0") == "1")
                     {
-                        var isReachable = await IsApiBaseUrlReachable();
-                        if (isReachable)
+                        await Task.Delay(60000);
+                        continue;
+                    }
+
+                    // The config is reloaded each cycle, so edits to mappings, credentials or the
+                    // delay take effect without a restart.
+                    LoadConfiguration(); // Konfiguration neu laden
+
+                    if (IsDatabaseConfigured() && TestDatabaseConnection())
+                    {
+                        if (IsAPIConfigured())
                         {
-                            await Task.Run(() => SynchronizeContacts(shutdownEvent));
-                            // The extra 10 seconds are in addition to the regular delay below.
-                            await Task.Delay(10000);
+                            var isReachable = await IsApiBaseUrlReachable();
+                            if (isReachable)
+                            {
+                                await Task.Run(() => SynchronizeContacts(shutdownEvent));
+                                // The extra 10 seconds are in addition to the regular delay below.
+                                await Task.Delay(10000);
+                            }
+                            else
+                            {
+                                Write_LogFile($"API-URL ist nicht erreichbar.");
+                            }
                         }
                         else
                         {
-                            Write_LogFile($"API-URL ist nicht erreichbar.");
+                            Write_LogFile($"API-Konfiguration fehlt{Environment.NewLine}Bitte Daten in {configFilePath} eintragen");
                         }
                     }
                     else
                     {
-                        Write_LogFile($"API-Konfiguration fehlt{Environment.NewLine}Bitte Daten in {configFilePath} eintragen");
+                        Write_LogFile($"Datenbankkonfiguration fehlt oder Datenbankverbindung konnte nicht hergestellt werden.{Environment.NewLine}Bitte Daten in {configFilePath} eintragen");
                     }
                 }
-                else
+                catch (Exception ex)
                 {
-                    Write_LogFile($"Datenbankkonfiguration fehlt oder Datenbankverbindung konnte nicht hergestellt werden.{Environment.NewLine}Bitte Daten in {configFilePath} eintragen");
+                    Write_ErrorLogFile("Fehler bei der Synchronisierung der Kontakte: " + ex.Message);
                 }
 
                 // The delay cannot be cancelled, so a stop request is noticed only after the delay
@@ -1254,7 +1266,13 @@ namespace Yeastar_Syncer
             try
             {
                 // This call refreshes this.accessToken as needed before the list call uses it.
+                // Without a token the list would come back empty and only the ids be cleared.
                 string accessToken = await GetToken(false);
+                if (string.IsNullOrEmpty(accessToken))
+                {
+                    Console.WriteLine("API-Token nicht abrufbar.");
+                    return;
+                }
                 List<Contact> contacts = await Get_CompanyContactsList(); // Kontakte abrufen
 
                 if (contacts == null || contacts.Count == 0)
@@ -1310,19 +1328,23 @@ namespace Yeastar_Syncer
                 {
                     await connection.OpenAsync();
 
-                    // SQL-Query zum Setzen des Feldes YeastarID in der Datenbanktabelle NfonKontakte auf NULL
-                    string query = @"UPDATE NfonKontakte SET YeastarID = NULL";
+                    // SQL-Query zum Setzen des Sync-Feldes in der konfigurierten Tabelle auf NULL
+                    string query = $"UPDATE [{dbTabelle}] SET [{mp_SyncField}] = NULL";
+                    if (dbtype != "MSSQL")
+                    {
+                        query = query.Replace("[", "`").Replace("]", "`");
+                    }
 
                     using (var command = new OdbcCommand(query, connection))
                     {
                         int rowsAffected = await command.ExecuteNonQueryAsync();
-                        Console.WriteLine($"Erfolgreich {rowsAffected} Datensätze aktualisiert. Das Feld YeastarID wurde auf NULL gesetzt.");
+                        Console.WriteLine($"Erfolgreich {rowsAffected} Datensätze aktualisiert. Das Feld {mp_SyncField} wurde auf NULL gesetzt.");
                     }
                 }
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Fehler beim Zurücksetzen des Feldes YeastarID: " + ex.Message);
+                Console.WriteLine($"Fehler beim Zurücksetzen des Feldes {mp_SyncField}: " + ex.Message);
             }
         }
 
@@ -1330,9 +1352,7 @@ namespace Yeastar_Syncer
         {
             try
             {
-                // searchValue is appended without URL encoding, so characters like & or spaces
-                // change the query.
-                string url = apiBaseUrl + "/openapi/v1.0/company_contact/search?search_value=" + searchValue + "&access_token=" + this.accessToken + "&sort_by=contact_name";
+                string url = apiBaseUrl + "/openapi/v1.0/company_contact/search?search_value=" + Uri.EscapeDataString(searchValue) + "&access_token=" + this.accessToken + "&sort_by=contact_name";
 
                 var response = await _client.GetAsync(url);
                 response.EnsureSuccessStatusCode();
@@ -1397,11 +1417,19 @@ namespace Yeastar_Syncer
                 return;
             }
 
-            // Status zurücksetzen
-            ResetAPIToken(configFilePath);
+            string accessToken = null;
+            try
+            {
+                // Status zurücksetzen
+                ResetAPIToken(configFilePath);
 
-            // Verbindungen initialisieren
-            string accessToken = await GetToken(false);
+                // Verbindungen initialisieren
+                accessToken = await GetToken(false);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Fehler beim Abrufen des Tokens: " + ex.Message);
+            }
             if (string.IsNullOrEmpty(accessToken))
             {
                 Console.WriteLine("API-Token nicht abrufbar.");

@@ -1,5 +1,6 @@
 // Stand-in for the Yeastar phone system's OpenAPI, a device we don't have. It answers only the
 // calls that Service1 makes (token, refresh and company_contact), keeping contacts in memory.
+// Lists and searches answer one page, of 20 contacts unless page_size says otherwise.
 // Start: mono YeastarApi.exe http://127.0.0.1:8260/ <api user> <api password>
 namespace YeastarApi
 {
@@ -16,6 +17,7 @@ namespace YeastarApi
     {
         private const int AccessTokenLifetime = 1800;
         private const int RefreshTokenLifetime = 86400;
+        private const int DefaultPageSize = 20;
 
         private static readonly Dictionary<string, string> NumberFields = new Dictionary<string, string>
         {
@@ -163,11 +165,8 @@ namespace YeastarApi
                         found = found.OrderBy(c => (string)c["contact_name"], StringComparer.OrdinalIgnoreCase);
                     }
                     List<JObject> all = found.ToList();
-                    if (query["page"] != null && query["page_size"] != null)
-                    {
-                        int size = int.Parse(query["page_size"]);
-                        found = all.Skip((int.Parse(query["page"]) - 1) * size).Take(size);
-                    }
+                    int size = int.Parse(query["page_size"] ?? DefaultPageSize.ToString());
+                    found = all.Skip((int.Parse(query["page"] ?? "1") - 1) * size).Take(size);
                     return new JObject { ["errcode"] = 0, ["errmsg"] = "SUCCESS", ["total_number"] = all.Count, ["data"] = new JArray(found) };
                 case "get":
                     return new JObject { ["errcode"] = 0, ["errmsg"] = "SUCCESS", ["data"] = View(id, contacts[id]) };

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -63,10 +64,27 @@ namespace YeastarSyncer.Tests
                 var service = SyncedService();
                 Assert.Equal(3, service.Get_Contacts().Result.Count);
 
-                TestEnvironment.Await(service.ResetContacts());
+                // Without a token nothing is deleted, so the stored ids stay.
+                service.Write_INI("API", "ClientSecret", "falsch");
+                service.Write_INI("API", "accessToken", "");
+                service.Write_INI("API", "refreshToken", "");
+                TestEnvironment.Await(new Service1().ResetContacts());
+                Assert.Equal(3L, TestEnvironment.Sql("SELECT COUNT(YeastarID) FROM NfonKontakte"));
+                service.Write_INI("API", "ClientSecret", "apipass");
 
-                Assert.Empty(service.Get_Contacts().Result);
-                Assert.Equal(0L, TestEnvironment.Sql("SELECT COUNT(YeastarID) FROM NfonKontakte"));
+                // More contacts than one page of the list, in a table and column of other names.
+                for (int i = 0; i < 22; i++)
+                    TestEnvironment.Await(service.AddCompanyContact(new CreateContact { last_name = "Weitere " + i, number_list = new List<NumberList>() }));
+                TestEnvironment.Sql("DROP TABLE IF EXISTS Kunden");
+                TestEnvironment.Sql("ALTER TABLE NfonKontakte RENAME TO Kunden, RENAME COLUMN YeastarID TO KontaktID");
+                service.Write_INI("Database", "Tabelle", "Kunden");
+                service.Write_INI("Mapping", "SyncField", "KontaktID");
+                var nextStart = new Service1();
+
+                TestEnvironment.Await(nextStart.ResetContacts());
+
+                Assert.Empty(nextStart.Get_CompanyContactsList().Result);
+                Assert.Equal(0L, TestEnvironment.Sql("SELECT COUNT(KontaktID) FROM Kunden"));
             }
         }
 

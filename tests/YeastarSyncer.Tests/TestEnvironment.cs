@@ -21,6 +21,7 @@ namespace YeastarSyncer.Tests
         public static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Yeastar Syncer");
         public static readonly string ConfigPath = Path.Combine(Folder, "config.ini");
         public static readonly string ResultPath = Path.Combine(Folder, "result.csv");
+        public static readonly string LogPath = Path.Combine(Folder, "service.log");
         public const string Database = "Driver={MySQL ODBC 8.0 UNICODE Driver};Server=localhost;Database=yeastar_syncer;User=syncer;Password=syncer;";
 
         public readonly string BaseUrl;

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using Yeastar_Syncer;
 
@@ -56,9 +57,9 @@ namespace YeastarSyncer.Tests
         }
 
         [Fact]
-        public void WrongCredentialsSetTokenErrorAndStopThePass()
+        public void WrongCredentialsOrAnUnreachableTokenEndpointStopThePass()
         {
-            using (new TestEnvironment(clientSecret: "falsch"))
+            using (var env = new TestEnvironment(clientSecret: "falsch"))
             {
                 TestEnvironment.Sql("INSERT INTO NfonKontakte (id, Nachname, Mobil) VALUES (1, 'Muster', '0171 2345678')");
                 var service = new Service1();
@@ -66,6 +67,11 @@ namespace YeastarSyncer.Tests
 
                 Assert.Equal("1", service.Get_INI("API", "TokenError", "0"));
                 Assert.Equal(System.DBNull.Value, TestEnvironment.Sql("SELECT YeastarID FROM NfonKontakte"));
+                Assert.False(System.IO.File.Exists(TestEnvironment.ResultPath));
+
+                env.Dispose();
+                TestEnvironment.Await(service.SynchronizeContacts());
+                Assert.EndsWith(";API-Token nicht abrufbar", System.IO.File.ReadAllLines(TestEnvironment.LogPath).Last());
                 Assert.False(System.IO.File.Exists(TestEnvironment.ResultPath));
             }
         }
