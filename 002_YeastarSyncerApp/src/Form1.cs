@@ -176,15 +176,17 @@ namespace YeastarSyncerApp
         private async void BtnSyncContacts_Click(object sender, EventArgs e)
         {
             // Lets pending window messages run before the checks below, which block the UI thread.
+            // A running sync can be stopped whatever the checks would say now.
             Application.DoEvents();
-            if (!CheckConfiguration()) return;
+            if (btnSyncContacts.Text != "Stop" && !CheckConfiguration()) return;
 
             // The await resumes on the UI thread, so the controls below can be touched directly.
-            bool isReachable = await _syncService.IsApiBaseUrlReachable();
+            bool isReachable = btnSyncContacts.Text == "Stop" || await _syncService.IsApiBaseUrlReachable();
 
             if (!isReachable)
             {
                 MessageBox.Show("API-URL ist nicht erreichbar.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
             }
 
 
@@ -255,10 +257,10 @@ namespace YeastarSyncerApp
             // Controlla se il lavoro è stato annullato prima di iniziare
             if (!_shutdownEvent.WaitOne(0))
             {
-                // Progress<int> captures the current SynchronizationContext, which is null on the
-                // worker thread, so callbacks run on the thread pool. ReportProgress then marshals
-                // each value to the UI thread.
-                var progress = new Progress<int>(percent =>
+                // SynchronousProgress calls back on the reporting thread while this worker still
+                // runs, so ReportProgress marshals each value to the UI thread in order and none
+                // after the worker has completed.
+                var progress = new SynchronousProgress<int>(percent =>
                 {
                      // ReportProgress throws InvalidOperationException unless
                      // WorkerReportsProgress is true, which is why the constructor and the click
@@ -326,7 +328,7 @@ namespace YeastarSyncerApp
         {
             if (e.Error != null)
             {
-
+                MessageBox.Show("Fehler bei der Synchronisierung der Kontakte: " + e.Error.GetBaseException().Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else if (e.Cancelled)
             {
@@ -365,7 +367,7 @@ namespace YeastarSyncerApp
             // Controlla se il lavoro è stato annullato prima di iniziare
             if (!_shutdownEvent.WaitOne(0))
             {
-                var progress = new Progress<int>(percent =>
+                var progress = new SynchronousProgress<int>(percent =>
                 {
                     backgroundWorkerReset.ReportProgress(percent);
                 });
@@ -423,7 +425,7 @@ namespace YeastarSyncerApp
         {
             if (e.Error != null)
             {
-
+                MessageBox.Show("Fehler beim Löschen der Firmen Kontakte: " + e.Error.GetBaseException().Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else if (e.Cancelled)
             {
@@ -438,13 +440,14 @@ namespace YeastarSyncerApp
 
             Application.DoEvents();
 
-            if (!CheckConfiguration()) return;
+            if (btnReset.Text != "Stop" && !CheckConfiguration()) return;
 
-            bool isReachable = await _syncService.IsApiBaseUrlReachable();
+            bool isReachable = btnReset.Text == "Stop" || await _syncService.IsApiBaseUrlReachable();
 
             if (!isReachable)
             {
                 MessageBox.Show("API-URL ist nicht erreichbar.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
             }
 
 
@@ -521,6 +524,26 @@ namespace YeastarSyncerApp
                 await Task.Delay(50); // Simuliert Arbeiten
             }
             MessageBox.Show("Test abgeschlossen", "Info", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        }
+
+        /// <summary>
+        /// Runs the handler on the thread that reports. Progress would queue it to the thread pool,
+        /// where it can run out of order or after the worker has completed, and ReportProgress
+        /// then throws there.
+        /// </summary>
+        private class SynchronousProgress<T> : IProgress<T>
+        {
+            private readonly Action<T> handler;
+
+            public SynchronousProgress(Action<T> handler)
+            {
+                this.handler = handler;
+            }
+
+            public void Report(T value)
+            {
+                handler(value);
+            }
         }
     }
 }
