@@ -68,35 +68,41 @@ namespace YeastarSyncer.Tests
         [Fact]
         public void WindowSyncsWithProgressAndDeletesTheContacts()
         {
-            using (new TestEnvironment())
-            using (var form = new Form1())
+            TestEnvironment.OnWindowThread(() =>
             {
-                TestEnvironment.Sql(@"INSERT INTO NfonKontakte (id, Nachname, Mobil) VALUES (1, 'Muster', '0171 2345678'), (2, 'Beispiel', '089 7654321'), (3, 'Kurz', '12')");
-                form.Show();
-                var progress = new List<int>();
-                Worker(form, "backgroundWorkerSync").ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+                using (new TestEnvironment())
+                using (var form = new Form1())
+                {
+                    TestEnvironment.Sql(@"INSERT INTO NfonKontakte (id, Nachname, Mobil) VALUES (1, 'Muster', '0171 2345678'), (2, 'Beispiel', '089 7654321'), (3, 'Kurz', '12')");
+                    form.Show();
+                    var progress = new List<int>();
+                    Worker(form, "backgroundWorkerSync").ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
 
-                Assert.Equal(1, Click(form, "btnSyncContacts"));
-                Assert.EndsWith(";1;2;0;0;0", File.ReadAllLines(TestEnvironment.ResultPath).Last());
-                Assert.Equal(new[] { 33, 66, 100 }, progress);
-                Assert.Equal("0", form._syncService.Get_INI("Syncer", "Running", ""));
+                    Assert.Equal(1, Click(form, "btnSyncContacts"));
+                    Assert.EndsWith(";1;2;0;0;0", File.ReadAllLines(TestEnvironment.ResultPath).Last());
+                    Assert.Equal(new[] { 33, 66, 100 }, progress);
+                    Assert.Equal("0", form._syncService.Get_INI("Syncer", "Running", ""));
 
-                Assert.Equal(1, Click(form, "btnReset"));
-                Assert.Empty(Task.Run(() => form._syncService.Get_CompanyContactsList()).Result);
-                Assert.Equal(0L, TestEnvironment.Sql("SELECT COUNT(YeastarID) FROM NfonKontakte"));
-            }
+                    Assert.Equal(1, Click(form, "btnReset"));
+                    Assert.Empty(Task.Run(() => form._syncService.Get_CompanyContactsList()).Result);
+                    Assert.Equal(0L, TestEnvironment.Sql("SELECT COUNT(YeastarID) FROM NfonKontakte"));
+                }
+            });
         }
 
         [Fact]
         public void AFailedSyncOrDeleteIsShown()
         {
-            using (new TestEnvironment())
-            using (var form = new Form1())
+            TestEnvironment.OnWindowThread(() =>
             {
-                form.Show();
-                Assert.Equal(2, Click(form, "btnSyncContacts", breakConfig: true));
-                Assert.Equal(2, Click(form, "btnReset", breakConfig: true));
-            }
+                using (new TestEnvironment())
+                using (var form = new Form1())
+                {
+                    form.Show();
+                    Assert.Equal(2, Click(form, "btnSyncContacts", breakConfig: true));
+                    Assert.Equal(2, Click(form, "btnReset", breakConfig: true));
+                }
+            });
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data.Odbc;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 using YeastarApi;
 
@@ -85,6 +87,45 @@ IDField = id
         {
             Directory.CreateDirectory(Folder);
             File.WriteAllText(ConfigPath, text, Encoding.UTF8);
+        }
+
+        private static readonly BlockingCollection<Action> windowWork = StartWindowThread();
+
+        /// <summary>
+        /// Runs a test that makes windows on the one thread that makes them all. Mono's WinForms
+        /// hands posted work, such as the rest of a click handler after an await, to the thread
+        /// that made the process's first control, so windows on any other thread never get it.
+        /// </summary>
+        public static void OnWindowThread(Action test)
+        {
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                windowWork.Add(() =>
+                {
+                    try { test(); }
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        private static BlockingCollection<Action> StartWindowThread()
+        {
+            var work = new BlockingCollection<Action>();
+            new Thread(() =>
+            {
+                foreach (Action test in work.GetConsumingEnumerable())
+                {
+                    test();
+                }
+            }) { IsBackground = true }.Start();
+            return work;
         }
 
         public static object Sql(string statement)
