@@ -89,7 +89,7 @@ IDField = id
             File.WriteAllText(ConfigPath, text, Encoding.UTF8);
         }
 
-        private static readonly BlockingCollection<Action> windowWork = StartWindowThread();
+        private static readonly BlockingCollection<System.Threading.Tasks.Task> windowWork = StartWindowThread();
 
         /// <summary>
         /// Runs a test that makes windows on the one thread that makes them all. Mono's WinForms
@@ -98,31 +98,19 @@ IDField = id
         /// </summary>
         public static void OnWindowThread(Action test)
         {
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                windowWork.Add(() =>
-                {
-                    try { test(); }
-                    catch (Exception ex) { error = ex; }
-                    finally { done.Set(); }
-                });
-                done.Wait();
-            }
-            if (error != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            }
+            var run = new System.Threading.Tasks.Task(test);
+            windowWork.Add(run);
+            run.GetAwaiter().GetResult();
         }
 
-        private static BlockingCollection<Action> StartWindowThread()
+        private static BlockingCollection<System.Threading.Tasks.Task> StartWindowThread()
         {
-            var work = new BlockingCollection<Action>();
+            var work = new BlockingCollection<System.Threading.Tasks.Task>();
             new Thread(() =>
             {
-                foreach (Action test in work.GetConsumingEnumerable())
+                foreach (var test in work.GetConsumingEnumerable())
                 {
-                    test();
+                    test.RunSynchronously();
                 }
             }) { IsBackground = true }.Start();
             return work;
