@@ -415,13 +415,12 @@ namespace Yeastar_Syncer
                 username,
                 password
             };
-            string _authUrl;
-            _authUrl = url + "/openapi/v1.0/get_token";
-            using (HttpClient _client = new HttpClient())
+            string authUrl = url + "/openapi/v1.0/get_token";
+            using (HttpClient httpClient = new HttpClient())
             {
-                _client.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
+                httpClient.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
                 var content = new StringContent(JsonConvert.SerializeObject(tokenRequestBody), Encoding.UTF8, "application/json");
-                var response = await _client.PostAsync(_authUrl, content);
+                var response = await httpClient.PostAsync(authUrl, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -457,14 +456,13 @@ namespace Yeastar_Syncer
                 username = data["API"]["ClientId"],
                 password = data["API"]["ClientSecret"]
             };
-            string _authUrl;
-            _authUrl = apiBaseUrl + "/openapi/v1.0/get_token";
-            using (HttpClient _client = new HttpClient())
+            string authUrl = apiBaseUrl + "/openapi/v1.0/get_token";
+            using (HttpClient httpClient = new HttpClient())
             {
-                _client.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
+                httpClient.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
 
                 var content = new StringContent(JsonConvert.SerializeObject(tokenRequestBody), Encoding.UTF8, "application/json");
-                var response = await _client.PostAsync(_authUrl, content);
+                var response = await httpClient.PostAsync(authUrl, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var responseBody = await response.Content.ReadAsStringAsync();
@@ -500,7 +498,7 @@ namespace Yeastar_Syncer
 
                         // This removes the header only on the local client that is about to be
                         // disposed. The shared _client is unaffected.
-                        _client.DefaultRequestHeaders.Remove("User-Agent");
+                        httpClient.DefaultRequestHeaders.Remove("User-Agent");
                         // Update des Feldes accessToken
                         this.accessToken = _accessToken;
                         this.TokenCount = 0;
@@ -1205,14 +1203,13 @@ namespace Yeastar_Syncer
             {
                 refresh_token = data["API"]["refreshToken"],
             };
-            string _authUrl;
-            _authUrl = apiBaseUrl + "/openapi/v1.0/refresh_token";
-            using (HttpClient _client = new HttpClient())
+            string authUrl = apiBaseUrl + "/openapi/v1.0/refresh_token";
+            using (HttpClient httpClient = new HttpClient())
             {
-                _client.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
+                httpClient.DefaultRequestHeaders.Add("User-Agent", "OpenAPI");
 
                 var content = new StringContent(JsonConvert.SerializeObject(tokenRequestBody), Encoding.UTF8, "application/json");
-                var response = await _client.PostAsync(_authUrl, content);
+                var response = await httpClient.PostAsync(authUrl, content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -1243,7 +1240,7 @@ namespace Yeastar_Syncer
                         data["API"]["TokenError"] = "0";
                         parser.WriteFile(configFilePath, data);
 
-                        _client.DefaultRequestHeaders.Remove("User-Agent");
+                        httpClient.DefaultRequestHeaders.Remove("User-Agent");
                         // Update des Feldes accessToken
                         this.accessToken = _accessToken;
                         this.TokenCount = 0;
@@ -1758,11 +1755,10 @@ namespace Yeastar_Syncer
                         File.Delete(LogFilePath);
                     }
                 }
-                DateTime CN;
-                CN = DateTime.Now;
+                DateTime now = DateTime.Now;
                 using (StreamWriter stw = File.AppendText(LogFilePath))
                 {
-                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", CN, strLog));
+                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", now, strLog));
                     stw.Flush();
                 }
             }
@@ -1776,7 +1772,7 @@ namespace Yeastar_Syncer
         {
             try
             {
-                DateTime CN = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // The check happens before the writer opens, because opening in append mode
                 // creates the file. The header is written only for a new file.
                 bool fileExists = File.Exists(ResultFilePath);
@@ -1787,7 +1783,7 @@ namespace Yeastar_Syncer
                     {
                         stw.WriteLine("Datum;Uhrzeit;Ignorierte Datensätze;Neue Datensätze;Datensätze upgedatet;Fehlerhafter Insert;Fehlerhafter Update");
                     }
-                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", CN, strLog));
+                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", now, strLog));
                     stw.Flush();
                 }
             }
@@ -1833,11 +1829,10 @@ namespace Yeastar_Syncer
                         File.Delete(ErrorFilePath);
                     }
                 }
-                DateTime CN;
-                CN = DateTime.Now;
+                DateTime now = DateTime.Now;
                 using (StreamWriter stw = File.AppendText(ErrorFilePath))
                 {
-                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", CN, strLog));
+                    stw.WriteLine(string.Format("{0:dd.MM.yyyy};{0:HH:mm};{1}", now, strLog));
                     stw.Flush();
                 }
             }
