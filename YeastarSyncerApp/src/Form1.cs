@@ -112,8 +112,8 @@ namespace YeastarSyncerApp
                 {
                     try
                     {
-                        FormSetting SubmitForm = new FormSetting();
-                        SubmitForm.ShowDialog();
+                        FormSetting settingsForm = new FormSetting();
+                        settingsForm.ShowDialog();
                     }
                     catch (Exception ex)
                     {
@@ -136,8 +136,8 @@ namespace YeastarSyncerApp
                 {
                     try
                     {
-                        FormSetting SubmitForm = new FormSetting();
-                        SubmitForm.ShowDialog();
+                        FormSetting settingsForm = new FormSetting();
+                        settingsForm.ShowDialog();
                     }
                     catch (Exception ex)
                     {
@@ -158,8 +158,8 @@ namespace YeastarSyncerApp
                 {
                     try
                     {
-                        FormSetting SubmitForm = new FormSetting();
-                        SubmitForm.ShowDialog();
+                        FormSetting settingsForm = new FormSetting();
+                        settingsForm.ShowDialog();
                     }
                     catch (Exception ex)
                     {
@@ -504,8 +504,8 @@ namespace YeastarSyncerApp
             else
             {
 
-                FormSetting SubmitForm = new FormSetting();
-                SubmitForm.ShowDialog();
+                FormSetting settingsForm = new FormSetting();
+                settingsForm.ShowDialog();
 
             }
         }
